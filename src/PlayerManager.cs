@@ -70,7 +70,7 @@ public class PlayerManager : MonoBehaviour
     IEnumerator DelayInitialDrawing()
     {
         yield return new WaitForSeconds(1);
-        if (gameManagerScript.currentScene == SceneState.Multiplayer)
+        if (gameManagerScript.currentScene == currentScene.MULTIPLAYER)
         {
             isMyTurn = ServerCommunication.isMyTurn;
             DrawCards(ServerCommunication.initialState.playerCards);
