@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 public class DeepLinkManager : MonoBehaviour
 {
     public string deeplinkURL;
-    public DeepLinkManager Instance { get; private set; }
+    public static DeepLinkManager Instance { get; private set; }
 
     private void Awake()
     {

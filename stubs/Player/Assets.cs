@@ -76,7 +76,10 @@ public static class Assets
             Host.resources["Popups/DeleteAccountPopup"] = Popup("DeleteAccountPopup", true);
             Host.resources["Popups/CancelSubscriptionPopup"] = Popup("CancelSubscriptionPopup", true);
             GameObject error = Popup("GeneralErrorPopup", false);
-            error.AddComponent<Animator>();
+            // the "Hide" trigger's state ends by calling DestroyPopup
+            AnimationClip hide = Clip("DestroyPopup");
+            hide.name = "Hide";
+            Scenes.Set(error.AddComponent<Animator>(), "clips", new List<AnimationClip> { hide });
             Scenes.Set(error.AddComponent<GeneralErrorAnimation>(), "popupMessage", error.GetComponentInChildren<TextMeshProUGUI>(true));
             Host.resources["Popups/GeneralErrorPopup"] = error;
         }, true);

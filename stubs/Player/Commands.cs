@@ -128,14 +128,16 @@ public class Commands
         return new Vector3(point.x, point.y, 0);
     }
 
-    // What a button's click calls: the named method of the object's component, with the words
-    // converted to its parameters
+    // What a button's click calls: the named method of the object's component (or of the object
+    // itself, as GameObject.SetActive), with the words converted to its parameters (an object
+    // parameter by its name or path)
     private static void Call(GameObject target, string componentMethod, string[] args)
     {
         int dot = componentMethod.LastIndexOf('.');
         string componentName = componentMethod.Substring(0, dot);
         string methodName = componentMethod.Substring(dot + 1);
-        Component component = target.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == componentName)
+        UnityEngine.Object component = componentName == "GameObject" ? target
+            : target.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == componentName)
             ?? throw new ArgumentException(target.name + " has no " + componentName);
         MethodInfo method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
             .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
@@ -147,6 +149,8 @@ public class Commands
             Type type = parameters[i].ParameterType;
             values[i] = i >= args.Length ? parameters[i].DefaultValue
                 : type.IsEnum ? Enum.Parse(type, args[i], true)
+                : type == typeof(GameObject) ? Find(args[i])
+                : typeof(Component).IsAssignableFrom(type) ? Find(args[i]).GetComponent(type)
                 : Convert.ChangeType(args[i], type, CultureInfo.InvariantCulture);
         }
         object result = method.Invoke(component, values);
@@ -215,6 +219,14 @@ public class Commands
         {
             description += " stack value " + stack.value + (stack.operation == "" ? "" : " operation " + stack.operation) + ", " + go.transform.childCount + " cards";
         }
+        // scale, fade, effect, sound and panel states
+        description += go.transform.localScale == Vector3.one ? "" : " scale " + go.transform.localScale;
+        description += go.GetComponent<Renderer>()?.sharedMaterial == null ? "" : " alpha " + go.GetComponent<Renderer>().sharedMaterial.color.a.ToString("F2");
+        description += go.GetComponent<ParticleSystem>()?.isPlaying == true ? " playing" : "";
+        description += go.GetComponent<AudioSource>()?.mute == true ? " muted" : "";
+        description += go.GetComponent<Image>()?.sprite == null ? "" : " sprite " + go.GetComponent<Image>().sprite.name;
+        Animator panels = go.GetComponent<OptionsMenuManager>() == null ? null : go.GetComponent<Animator>();
+        description += panels == null ? "" : " SelectedPanel " + panels.GetInteger("SelectedPanel") + " AnimToPlay " + panels.GetInteger("AnimToPlay");
         string text = Text(go);
         return string.IsNullOrEmpty(text) ? description : description + ": " + text;
     }

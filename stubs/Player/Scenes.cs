@@ -81,9 +81,13 @@ public static class Scenes
         Make("Sound Manager", made).AddComponent<SoundManager>();
         GameObject sound = made[made.Count - 1];
         Set(sound.GetComponent<SoundManager>(), "audioSource", sound.AddComponent<AudioSource>());
-        Set(sound.GetComponent<SoundManager>(), "state", new[] { new Sprite(), new Sprite() });
+        Set(sound.GetComponent<SoundManager>(), "state", new[] { new Sprite { name = "sound on" }, new Sprite { name = "sound off" } });
         Make("Close Application", made).AddComponent<CloseApplication>();
         Make("Version Display", made).AddComponent<VersionDisplay>();
+        // the environment marker: its own text, the object removed when no environment matches
+        GameObject indicator = Make("Environment Indicator", made);
+        Set(indicator.AddComponent<VersionDisplay>(), "environmentalIndicator", true);
+        Set(indicator.GetComponent<VersionDisplay>(), "versionNumber", indicator.AddComponent<TextMeshProUGUI>());
         Make("URL Opener", made).AddComponent<URLOpener>();
     }
 
@@ -91,6 +95,17 @@ public static class Scenes
     private static void Table(string scene, List<GameObject> made)
     {
         bool multiplayer = scene == "Multiplayer";
+        // the camera's height follows the aspect ratio; a background fills the view; an object
+        // keeps to the screen's right edge
+        made[0].AddComponent<CameraAspectRatioScale>();
+        GameObject background = Make("Background", made, new Vector3(0, -1, 0));
+        background.transform.rotation = Quaternion.Euler(90, 0, 0);
+        background.AddComponent<SpriteRenderer>().sprite = new Sprite { bounds = new Bounds(Vector3.zero, new Vector3(19.2f, 10.8f, 0)) };
+        background.AddComponent<ScaleToFitScreen>();
+        AnchorTest anchor = Make("Anchor", made).AddComponent<AnchorTest>();
+        anchor.side = AnchorTest.Side.Right;
+        anchor.relativeOffset = new Vector3(-0.05f, 0, 0);
+        anchor.uiCamera = made[0].GetComponent<Camera>();
         GameObject centre = Make("Centre", made, new Vector3(-2, 0, 0));
         centre.tag = "Centre";
         centre.layer = LayerMask.NameToLayer("Environment");

@@ -94,6 +94,7 @@ namespace UnityEngine
             Engine.activeScene = "";
             resources.Clear();
             quitRequested = false;
+            Application.absoluteURL = "";
             Time.timeScale = 1f;
             Time.time = 0f;
             Input.Reset();

@@ -1,6 +1,7 @@
 // Stand-in for Unity's animation, rendering and sound parts: Animation plays named clips whose
-// events call the object's behaviours when the clip ends, Animator keeps its parameters and
-// reports its state finished, and the rest hold plain values (there is no art here).
+// events call the object's behaviours when the clip ends, Animator keeps its parameters, plays the
+// clip named after a trigger (with its events) and reports its state finished, a particle system
+// plays for a second, and the rest hold plain values (there is no art here).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,6 +19,21 @@ namespace UnityEngine
         public void AddEvent(AnimationEvent evt)
         {
             events.Add(evt);
+        }
+
+        // At the clip's end: each event calls its method on the object's behaviours
+        internal void CallEvents(GameObject go)
+        {
+            foreach (AnimationEvent evt in events)
+            {
+                foreach (Component c in go.components.ToArray())
+                {
+                    if (c is MonoBehaviour)
+                    {
+                        Engine.SendMessage(c, evt.functionName);
+                    }
+                }
+            }
         }
     }
 
@@ -53,25 +69,11 @@ namespace UnityEngine
 
         internal override void Tick()
         {
-            if (playing == null)
-            {
-                return;
-            }
-            playedFor += Time.deltaTime;
-            if (playedFor >= playing.length)
+            if (playing != null && (playedFor += Time.deltaTime) >= playing.length)
             {
                 AnimationClip ended = playing;
                 playing = null;
-                foreach (AnimationEvent evt in ended.events)
-                {
-                    foreach (Component c in gameObject.components.ToArray())
-                    {
-                        if (c is MonoBehaviour)
-                        {
-                            Engine.SendMessage(c, evt.functionName);
-                        }
-                    }
-                }
+                ended.CallEvents(gameObject);
             }
         }
     }
@@ -84,10 +86,20 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+        // The states the host gives the object, each named after the trigger that starts it
+        [SerializeField] private List<AnimationClip> clips = new List<AnimationClip>();
+        private AnimationClip playing;
+        private float playedFor;
 
         public void SetTrigger(string name)
         {
             parameters[name] = true;
+            AnimationClip clip = clips.Find(c => c.name == name);
+            if (clip != null)
+            {
+                playing = clip;
+                playedFor = 0f;
+            }
         }
 
         public void SetBool(string name, bool value)
@@ -105,9 +117,24 @@ namespace UnityEngine
             parameters[name] = value;
         }
 
+        public int GetInteger(string name)
+        {
+            return parameters.TryGetValue(name, out object value) && value is int i ? i : 0;
+        }
+
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             return new AnimatorStateInfo { normalizedTime = 1f };
+        }
+
+        internal override void Tick()
+        {
+            if (playing != null && (playedFor += Time.deltaTime) >= playing.length)
+            {
+                AnimationClip ended = playing;
+                playing = null;
+                ended.CallEvents(gameObject);
+            }
         }
     }
 
@@ -162,8 +189,17 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
+        private float stopsAt = -1f;
+
+        // A burst lasts a second of game time
+        public bool isPlaying
+        {
+            get { return Time.time < stopsAt; }
+        }
+
         public void Play()
         {
+            stopsAt = Time.time + 1f;
         }
     }
 

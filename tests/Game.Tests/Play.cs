@@ -15,7 +15,7 @@ public static class Play
     public static readonly string dataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
     public static StringWriter console;
 
-    public static void Start(string scene, Action before = null)
+    public static void Start(string scene, Action before = null, int width = 1920, int height = 1080)
     {
         Host.Reset();
         if (Directory.Exists(dataFolder))
@@ -26,7 +26,7 @@ public static class Play
         console = new StringWriter();
         Console.SetOut(console);
         before?.Invoke();
-        Program.Start(dataFolder, 1920, 1080, scene);
+        Program.Start(dataFolder, width, height, scene);
         Frames(0.1f);
     }
 
