@@ -186,6 +186,16 @@ public class FirebaseManager : MonoBehaviour
         apiKey = googleServicesData.client[0].api_key[0].current_key;
     }
 
+    /// <summary>
+    /// With FIREBASE_AUTH_EMULATOR_HOST set, the Google URL is sent to that host instead, as
+    /// Firebase's emulator does: http://HOST/identitytoolkit.googleapis.com/...
+    /// </summary>
+    static string EmulatorUrl(string url)
+    {
+        string emulatorHost = Environment.GetEnvironmentVariable("FIREBASE_AUTH_EMULATOR_HOST");
+        return string.IsNullOrEmpty(emulatorHost) ? url : url.Replace("https://", "http://" + emulatorHost + "/");
+    }
+
     string LoadFileContent(string filePath)
     {
         if (System.IO.File.Exists(filePath))
@@ -372,7 +382,7 @@ public class FirebaseManager : MonoBehaviour
                 };
                 try
                 {
-                    requestUri += apiKey;
+                    requestUri = EmulatorUrl(requestUri) + apiKey;
                     string jsonData = UnityEngine.JsonUtility.ToJson(data);
 
                     using (HttpClient httpClient = new HttpClient())
@@ -527,7 +537,7 @@ public class FirebaseManager : MonoBehaviour
 
         resetPasswordButton.interactable = false;
         string requestUri = "https://identitytoolkit.googleapis.com/v1/accounts:sendOobCode?key=";
-        requestUri += apiKey;
+        requestUri = EmulatorUrl(requestUri) + apiKey;
 
         var data = new ResetPasswordRequestData()
         {
@@ -582,7 +592,7 @@ public class FirebaseManager : MonoBehaviour
     private async Task ExchangeRefreshForIdToken()
     {
         string requestUri = "https://securetoken.googleapis.com/v1/token?key=";
-        requestUri += apiKey;
+        requestUri = EmulatorUrl(requestUri) + apiKey;
 
         // The token endpoint takes a form-encoded body, not JSON.
         Dictionary<string, string> content = new Dictionary<string, string>
