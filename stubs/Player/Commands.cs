@@ -137,6 +137,12 @@ public class Commands
         string methodName = componentMethod.Substring(dot + 1);
         Component component = target.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == componentName)
             ?? throw new ArgumentException(target.name + " has no " + componentName);
+        // A button's event, such as Button.onClick, calls its listeners
+        if (component.GetType().GetField(methodName)?.GetValue(component) is UnityEngine.Events.UnityEvent clicked)
+        {
+            clicked.Invoke();
+            return;
+        }
         MethodInfo method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
             .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
             ?? throw new ArgumentException(componentName + " has no method " + methodName + " taking " + args.Length + " arguments");
@@ -214,6 +220,14 @@ public class Commands
         if (stack != null)
         {
             description += " stack value " + stack.value + (stack.operation == "" ? "" : " operation " + stack.operation) + ", " + go.transform.childCount + " cards";
+        }
+        if (go.GetComponent<Toggle>() != null)
+        {
+            description += go.GetComponent<Toggle>().isOn ? " on" : " off";
+        }
+        if (go.GetComponent<Animator>()?.GetBool("isOpen") == true)
+        {
+            description += " open";
         }
         string text = Text(go);
         return string.IsNullOrEmpty(text) ? description : description + ": " + text;

@@ -19,6 +19,10 @@ public static class Scenes
         "openSubscriptionPanelButton", "hamburgerMenuPanel", "checklistPanel", "checklistHeader", "deckObject", "resultSpinner"
     };
 
+    // Fields the code fills while playing (the dragged card, the stacks that meet); a scene leaves
+    // them empty
+    private static readonly HashSet<string> playFields = new HashSet<string> { "selectedCard", "selectedStack", "otherStack" };
+
     public static void Build(string scene)
     {
         var made = new List<GameObject>();
@@ -145,6 +149,20 @@ public static class Scenes
         actionManager.takeArea = takeArea;
         actionManager.stackPrefab = Assets.stack;
 
+        // One popup warning with its message and buttons, shared by both managers
+        GameObject popup = (GameObject)Blank(typeof(GameObject), "popupWarning", made);
+        foreach (string field in new[] { "popupWarning", "popupMessage", "popupWarningHideButton", "popupWarningReturnButton" })
+        {
+            object part = popup;
+            if (field != "popupWarning")
+            {
+                part = Blank(field == "popupMessage" ? typeof(TMP_Text) : typeof(GameObject), field, made);
+                ((part as Component)?.gameObject ?? (GameObject)part).transform.SetParent(popup.transform);
+            }
+            Set(gameManager, field, part);
+            Set(actionManager, field, part);
+        }
+
         Set(Make("DragDrop Manager", made).AddComponent<DragDropManager>(), "playerHand", playerHand.transform);
 
         PlayerManager playerManager = Make("Player Manager", made).AddComponent<PlayerManager>();
@@ -207,7 +225,7 @@ public static class Scenes
         {
             foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                if (!field.IsPublic && !field.IsDefined(typeof(SerializeField)))
+                if ((!field.IsPublic && !field.IsDefined(typeof(SerializeField))) || playFields.Contains(field.Name))
                 {
                     continue;
                 }

@@ -17,12 +17,13 @@ public static class Play
 
     public static void Start(string scene, Action before = null)
     {
-        Host.Reset();
         if (Directory.Exists(dataFolder))
         {
             Directory.Delete(dataFolder, true);
         }
         Directory.CreateDirectory(dataFolder);
+        // after the folder is emptied, so the last test's PlayerPrefs are not read back
+        Host.Reset();
         console = new StringWriter();
         Console.SetOut(console);
         before?.Invoke();
