@@ -139,6 +139,12 @@ public class Commands
         UnityEngine.Object component = componentName == "GameObject" ? target
             : target.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == componentName)
             ?? throw new ArgumentException(target.name + " has no " + componentName);
+        // A button's event, such as Button.onClick, calls its listeners
+        if (component.GetType().GetField(methodName)?.GetValue(component) is UnityEngine.Events.UnityEvent clicked)
+        {
+            clicked.Invoke();
+            return;
+        }
         MethodInfo method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
             .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
             ?? throw new ArgumentException(componentName + " has no method " + methodName + " taking " + args.Length + " arguments");
@@ -219,7 +225,7 @@ public class Commands
         {
             description += " stack value " + stack.value + (stack.operation == "" ? "" : " operation " + stack.operation) + ", " + go.transform.childCount + " cards";
         }
-        // scale, fade, effect, sound and panel states
+        // scale, fade, effect, sound, toggle and panel states
         description += go.transform.localScale == Vector3.one ? "" : " scale " + go.transform.localScale;
         description += go.GetComponent<Renderer>()?.sharedMaterial == null ? "" : " alpha " + go.GetComponent<Renderer>().sharedMaterial.color.a.ToString("F2");
         description += go.GetComponent<ParticleSystem>()?.isPlaying == true ? " playing" : "";
@@ -227,6 +233,8 @@ public class Commands
         description += go.GetComponent<Image>()?.sprite == null ? "" : " sprite " + go.GetComponent<Image>().sprite.name;
         Animator panels = go.GetComponent<OptionsMenuManager>() == null ? null : go.GetComponent<Animator>();
         description += panels == null ? "" : " SelectedPanel " + panels.GetInteger("SelectedPanel") + " AnimToPlay " + panels.GetInteger("AnimToPlay");
+        description += go.GetComponent<Toggle>() == null ? "" : go.GetComponent<Toggle>().isOn ? " on" : " off";
+        description += go.GetComponent<Animator>()?.GetBool("isOpen") == true ? " open" : "";
         string text = Text(go);
         return string.IsNullOrEmpty(text) ? description : description + ": " + text;
     }
