@@ -384,7 +384,17 @@ namespace UnityEngine
             }
             if (waitingFor is WaitUntil until)
             {
-                return until.predicate();
+                try
+                {
+                    return until.predicate();
+                }
+                catch (Exception e)
+                {
+                    // As in Unity, the routine ends with the error logged
+                    Debug.LogException(e);
+                    stopped = true;
+                    return false;
+                }
             }
             if (waitingFor is Coroutine nested)
             {
