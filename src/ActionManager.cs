@@ -264,6 +264,17 @@ public class ActionManager : MonoBehaviour
 
             stateManagerScript.SaveMove(move);
         }
+        else if (shouldSendMessage && objectToAdd.name.Contains("Stack"))
+        {
+            cardMessageToAdd.stackIndexInCentre = objectToAdd.transform.GetSiblingIndex();
+            gameManagerScript.serverCommunicationScript.SendMessageToServer("addStackToTakeArea", cardMessageToAdd);
+        }
+        else if (shouldSendMessage)
+        {
+            stackMessageToAdd.cardID = objectToAdd.GetComponent<CardController>().card.cardID;
+            stackMessageToAdd.cardPositionInHand = objectToAdd.transform.GetSiblingIndex();
+            gameManagerScript.serverCommunicationScript.SendMessageToServer("addCardToTakeArea", stackMessageToAdd);
+        }
 
         if (objectToAdd.name.Contains("Stack"))
         {
@@ -394,6 +405,7 @@ public class ActionManager : MonoBehaviour
             discardMessage.targetPosX = finalPosition.x;
             discardMessage.targetPosY = finalPosition.y;
             discardMessage.targetPosZ = finalPosition.z;
+            gameManagerScript.serverCommunicationScript.SendMessageToServer("discard", discardMessage);
         }        
         else
         {
@@ -461,6 +473,14 @@ public class ActionManager : MonoBehaviour
             otherStack.GetComponent<Stack>().hasChangedThisTurn = false;
         }
 
+        if (shouldSendMessage && gameManagerScript.currentScene == currentScene.MULTIPLAYER)
+        {
+            buildMessage.cardID = move.cardID;
+            buildMessage.cardPositionInHand = cardToPlay.transform.GetSiblingIndex();
+            buildMessage.stackIndexInCentre = move.currentIndex;
+            gameManagerScript.serverCommunicationScript.SendMessageToServer("build", buildMessage);
+        }
+
         string cardName;
         if (cardToPlay.name.Contains("--"))
         {
@@ -522,6 +542,10 @@ public class ActionManager : MonoBehaviour
         {
             join.selectedStackIndexInCentre = selectedStack.transform.GetSiblingIndex();
             join.otherStackIndexInCentre = otherStack.transform.GetSiblingIndex();
+            if (shouldSendMessage)
+            {
+                gameManagerScript.serverCommunicationScript.SendMessageToServer("join", join);
+            }
         }                
         else
         {

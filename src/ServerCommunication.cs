@@ -27,7 +27,7 @@ public class ServerCommunication : MonoBehaviour
     public static string checksum;
     public static bool isStudent;
     public static bool lockMultiplayer;
-    public static string victoryConditions;
+    public static string victoryConditions = "";
     //  For pseudo multiplayer
     public static bool isMyTurn;
     public static bool resumingDisconnection;
