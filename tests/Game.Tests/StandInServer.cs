@@ -43,6 +43,16 @@ public sealed class StandInServer : IDisposable
         }
     }
 
+    // Plays the game server's side: a server message to one client, or to all when to is null
+    public void Push(string message, string to = null)
+    {
+        using (var http = new HttpClient())
+        {
+            var body = new StringContent(message, System.Text.Encoding.UTF8, "application/json");
+            http.PostAsync("http://" + Address + "/push" + (to == null ? "" : "?to=" + to), body).Result.EnsureSuccessStatusCode();
+        }
+    }
+
     public void Dispose()
     {
         process.Kill();
