@@ -22,6 +22,7 @@ namespace UnityEngine
         {
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
+            PlayerPrefs.Reload();
             Screen.width = screenWidth;
             Screen.height = screenHeight;
             SynchronizationContext.SetSynchronizationContext(Engine.mainThread);
@@ -98,7 +99,6 @@ namespace UnityEngine
             Time.timeScale = 1f;
             Time.time = 0f;
             Input.Reset();
-            PlayerPrefs.Reload();
         }
     }
 }
