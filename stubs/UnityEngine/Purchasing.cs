@@ -11,22 +11,17 @@ namespace UnityEngine.Purchasing
 {
     public enum ProductType
     {
-        Consumable,
-        NonConsumable,
         Subscription
     }
 
     public enum InitializationFailureReason
     {
-        PurchasingUnavailable,
-        NoProductsAvailable,
-        AppNotKnown
+        PurchasingUnavailable
     }
 
     public enum PurchaseProcessingResult
     {
-        Complete,
-        Pending
+        Complete
     }
 
     public enum PurchaseFailureReason
@@ -36,16 +31,13 @@ namespace UnityEngine.Purchasing
         ProductUnavailable,
         SignatureInvalid,
         UserCancelled,
-        PaymentDeclined,
-        DuplicateTransaction,
         Unknown
     }
 
     public enum Result
     {
         True,
-        False,
-        Unsupported
+        False
     }
 
     public class ProductDefinition

@@ -102,7 +102,6 @@ namespace UnityEngine
     public enum NetworkReachability
     {
         NotReachable,
-        ReachableViaCarrierDataNetwork,
         ReachableViaLocalAreaNetwork
     }
 
@@ -200,8 +199,7 @@ namespace UnityEngine
         None,
         Tab,
         Return,
-        KeypadEnter,
-        Escape
+        KeypadEnter
     }
 
     public static class Input
