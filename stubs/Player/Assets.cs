@@ -77,9 +77,7 @@ public static class Assets
             Host.resources["Popups/CancelSubscriptionPopup"] = Popup("CancelSubscriptionPopup", true);
             GameObject error = Popup("GeneralErrorPopup", false);
             // the "Hide" trigger's state ends by calling DestroyPopup
-            AnimationClip hide = Clip("DestroyPopup");
-            hide.name = "Hide";
-            Scenes.Set(error.AddComponent<Animator>(), "clips", new List<AnimationClip> { hide });
+            error.AddComponent<Animator>().AddClip(Clip("DestroyPopup"), "Hide");
             Scenes.Set(error.AddComponent<GeneralErrorAnimation>(), "popupMessage", error.GetComponentInChildren<TextMeshProUGUI>(true));
             Host.resources["Popups/GeneralErrorPopup"] = error;
         }, true);

@@ -155,10 +155,7 @@ namespace UnityEngine
                     }
                     SendMessage(b, "OnDestroy");
                 }
-                if (!(component is Transform) || component.gameObject.destroyed)
-                {
-                    component.gameObject.components.Remove(component);
-                }
+                component.gameObject.components.Remove(component);
                 component.destroyed = true;
             }
         }

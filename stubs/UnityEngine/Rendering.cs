@@ -37,7 +37,9 @@ namespace UnityEngine
         }
     }
 
-    public class Animation : Behaviour
+    // What Animation and Animator share: their clips, and the one playing, whose events are
+    // called when it ends
+    public class ClipPlayer : Behaviour
     {
         [SerializeField] private List<AnimationClip> clips = new List<AnimationClip>();
         private AnimationClip playing;
@@ -54,17 +56,15 @@ namespace UnityEngine
             clips.Add(clip);
         }
 
-        public bool Play(string animation)
+        internal bool StartClip(string name)
         {
-            AnimationClip clip = clips.Find(c => c.name == animation);
-            if (clip == null)
+            AnimationClip clip = clips.Find(c => c.name == name);
+            if (clip != null)
             {
-                Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!");
-                return false;
+                playing = clip;
+                playedFor = 0f;
             }
-            playing = clip;
-            playedFor = 0f;
-            return true;
+            return clip != null;
         }
 
         internal override void Tick()
@@ -78,28 +78,34 @@ namespace UnityEngine
         }
     }
 
+    public class Animation : ClipPlayer
+    {
+        public bool Play(string animation)
+        {
+            if (!StartClip(animation))
+            {
+                Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!");
+                return false;
+            }
+            return true;
+        }
+    }
+
     public struct AnimatorStateInfo
     {
         public float normalizedTime { get; internal set; }
     }
 
-    public class Animator : Behaviour
+    // Its clips are the states the host gives the object, each named after the trigger that
+    // starts it
+    public class Animator : ClipPlayer
     {
         private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-        // The states the host gives the object, each named after the trigger that starts it
-        [SerializeField] private List<AnimationClip> clips = new List<AnimationClip>();
-        private AnimationClip playing;
-        private float playedFor;
 
         public void SetTrigger(string name)
         {
             parameters[name] = true;
-            AnimationClip clip = clips.Find(c => c.name == name);
-            if (clip != null)
-            {
-                playing = clip;
-                playedFor = 0f;
-            }
+            StartClip(name);
         }
 
         public void SetBool(string name, bool value)
@@ -126,16 +132,6 @@ namespace UnityEngine
         {
             return new AnimatorStateInfo { normalizedTime = 1f };
         }
-
-        internal override void Tick()
-        {
-            if (playing != null && (playedFor += Time.deltaTime) >= playing.length)
-            {
-                AnimationClip ended = playing;
-                playing = null;
-                ended.CallEvents(gameObject);
-            }
-        }
     }
 
     public class Texture : Object
@@ -149,7 +145,6 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         public Color color = Color.white;
 
         internal Material()
@@ -161,9 +156,9 @@ namespace UnityEngine
             color = source.color;
         }
 
+        // A shader property; nothing is drawn here, so nothing reads it back
         public void SetFloat(string name, float value)
         {
-            floats[name] = value;
         }
     }
 
