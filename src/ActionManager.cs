@@ -147,11 +147,12 @@ public class ActionManager : MonoBehaviour
 
         hasValue = true;
         // For each stack changed this turn, the hand must hold a plain number card of the same
-        // value; otherwise hasValue turns false and EndTurn treats it as a bluff.
+        // value; otherwise hasValue turns false, stays false for the stacks after it, and EndTurn
+        // treats it as a bluff.
         foreach (Transform child in centre.transform)
         {
             Stack cardStack = child.GetComponent<Stack>();
-            if (cardStack.hasChangedThisTurn)
+            if (cardStack.hasChangedThisTurn && hasValue)
             {
                 foreach (Transform cardInHand in playerHand.transform)
                 {
@@ -167,15 +168,27 @@ public class ActionManager : MonoBehaviour
                     }
                 }
             }
-            // Per-turn stack flags are reset here, after the check that reads hasChangedThisTurn.
-            cardStack.newCards.Clear();
-            cardStack.hasNewCards = false;
-            cardStack.hasChangedThisTurn = false;
-            cardStack.startingValue = cardStack.value;
+        }
+        // Per-turn stack flags are reset after the check that reads hasChangedThisTurn, unless it
+        // found a bluff: that turn is undone and submitted again.
+        if (hasValue)
+        {
+            foreach (Transform child in centre.transform)
+            {
+                Stack cardStack = child.GetComponent<Stack>();
+                cardStack.newCards.Clear();
+                cardStack.hasNewCards = false;
+                cardStack.hasChangedThisTurn = false;
+                cardStack.startingValue = cardStack.value;
+            }
         }
         EndTurn();
 
-        gameManagerScript.EndSolitareGame(true);
+        // A bluff keeps the turn open behind its warning.
+        if (hasValue)
+        {
+            gameManagerScript.EndSolitareGame(true);
+        }
     }
 
     private IEnumerator DelayEndGame() {
@@ -319,8 +332,7 @@ public class ActionManager : MonoBehaviour
             Debug.Log(selectedStack.name + " to take stack");
             DelaySubmitButton();
         }
-
-        if (selectedStack.name.Contains("Stack") && otherStack.name.Contains("Stack"))
+        else if (selectedStack.name.Contains("Stack") && otherStack.name.Contains("Stack"))
         {
             // Two stacks that both carry an operation cannot be joined.
             if (selectedStack.GetComponent<Stack>().operation != "" && otherStack.GetComponent<Stack>().operation != "")
@@ -779,7 +791,7 @@ public class ActionManager : MonoBehaviour
             movingObject.GetChild(0).GetComponent<Animation>().Play(animation);
         }
 
-        transform.position = targetPos;
+        movingObject.position = targetPos;
 
         // isAnythingAnimating stays true for half a second after arrival; with coroutines
         // overlapping, the first to finish clears it.

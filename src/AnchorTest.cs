@@ -78,7 +78,7 @@ public class AnchorTest : MonoBehaviour
 			// The z of the screen point is the distance from the camera in world units, which is
 			// why relativeOffset.z is used as v0's z above.
 			v0 = uiCamera.ScreenToWorldPoint(v0);
-			v0.z = relativeOffset.z;        // because ortho camera will return world Z = 0
+			v0.z = mTrans.position.z;        // because ortho camera will return world Z = 0
 			 // we ignore it and keep the z position as it was
 
 			// Automatically update the position unless it's the correct one already

@@ -139,12 +139,12 @@ public class DeckManager : MonoBehaviour
 
         for (int i = 0; i < cardsToDraw; i++)
         {
-            var c = deck[i];
+            var c = deck[0];
 
             tempCentreCards.Add(c);
 
 
-            deck.RemoveAt(i);
+            deck.RemoveAt(0);
         }
 
         DisplayCardsLeft();

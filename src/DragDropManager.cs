@@ -54,7 +54,7 @@ public class DragDropManager : MonoBehaviour
     void Start()
     {
         // The Player Manager object is looked up after one second, so it may not exist at Start.
-        // Any drag before then reaches a null playerManagerScript.
+        // Input waits until then.
         Invoke("GetPlayeInfo",1f);
 
         mainCamera = Camera.main;
@@ -79,7 +79,7 @@ public class DragDropManager : MonoBehaviour
 
         }
         // No input is taken while paused, while anything animates, or while a popup is open.
-        if (!gameManagerScript.isPaused && !gameManagerScript.isAnythingAnimating && !gameManagerScript.IsPopupOpen())
+        if (!gameManagerScript.isPaused && !gameManagerScript.isAnythingAnimating && !gameManagerScript.IsPopupOpen() && playerManagerScript != null)
         {
             if (Input.GetMouseButtonDown(0))
             {
@@ -113,9 +113,10 @@ public class DragDropManager : MonoBehaviour
                 if (selectedCard != null)
                 {
                     // Casts straight down from the dragged object and uses only the last hit in
-                    // the returned array. RaycastAll does not sort its hits, so which collider
-                    // counts as the target depends on that order.
+                    // the returned array. RaycastAll does not sort its hits, so they are sorted
+                    // farthest first, and the last is what lies right under the card.
                     RaycastHit[] allHits = Physics.RaycastAll(new Ray(selectedCard.transform.position, Vector3.down));
+                    System.Array.Sort(allHits, (a, b) => b.distance.CompareTo(a.distance));
 
                     if (allHits.Length != 0 && playerManagerScript.isMyTurn)
                     {
@@ -287,7 +288,7 @@ public class DragDropManager : MonoBehaviour
 
                                 Vector3 handTransformPos = new Vector3(otherTransform.position.x, otherTransform.position.y, otherTransform.position.z);
 
-                                float distanceBetwen = Vector2.Distance(otherTransformPos, handTransformPos);
+                                float distanceBetwen = Vector3.Distance(otherTransformPos, handTransformPos);
 
                                 otherTransformOldPosition = otherTransform.position;
 

@@ -158,15 +158,19 @@ public class FirebaseManager : MonoBehaviour
         // Enter submits the panel that Tab would cycle through, using the same precedence.
         if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
         {
+            // Enter counts only while the panel's button could be pressed.
             if (!registerPanel.activeInHierarchy && !resetPasswordPanel.activeInHierarchy)
             {
-                LoginButton(false);
+                if (loginButton.interactable)
+                {
+                    LoginButton(false);
+                }
             }
             else if (registerPanel.activeInHierarchy == true)
             {
                 RegisterButton();
             }
-            else
+            else if (resetPasswordButton.interactable)
             {
                 ResetPasswordButton();
             }
@@ -586,6 +590,8 @@ public class FirebaseManager : MonoBehaviour
         catch (Exception e)
         {
             Debug.LogError("Error: " + e.Message);
+            this.resetPasswordOutputText.text = "Something went wrong.";
+            resetPasswordButton.interactable = true;
         }
     }
 

@@ -590,7 +590,7 @@ public class GameManager : MonoBehaviour
             myScoreText.text = myScore;
             // The message holds winner and loser values, so when this player lost they are swapped
             // to show their own score first.
-            this.opponentScore.text = opponentScore;
+            opponentScoreText.text = opponentScore;
 
             // opponent surrendered
             if (msg.matchSurrendered)
@@ -606,7 +606,7 @@ public class GameManager : MonoBehaviour
         {
             endGameMessageText.text = "Better Luck \nNext Time!";
             myScoreText.text = opponentScore;
-            this.opponentScore.text = myScore;
+            opponentScoreText.text = myScore;
             // player surrendered
             if (msg.matchSurrendered)
             {

@@ -29,7 +29,7 @@ public class HighlightCardEffect : MonoBehaviour
 	}
 
     /// <summary>
-    /// With turnOn false the step is negative, so the loop only runs while start is at or below
+    /// With turnOn false the step is negative, so the loop runs down while current is at or above
     /// target.
     /// </summary>
     public IEnumerator HighlightEffect(bool turnOn, float start, float target) {
@@ -41,7 +41,7 @@ public class HighlightCardEffect : MonoBehaviour
         }
 
         // The last value written can miss target by up to one step of 0.04.
-        while (current <= target) {
+        while (turnOn ? current <= target : current >= target) {
             effectRenderer.sharedMaterial.SetFloat("_FresnelPower", current);
             current += step;
             yield return null;

@@ -83,7 +83,7 @@ public class PlayerHand : MonoBehaviour
         while(elapsedTime < waitTime)
         {
             elapsedTime += Time.deltaTime;
-            card.rotation = Quaternion.Slerp(Quaternion.Euler(card.rotation.x, 0, zRot), Quaternion.Euler(card.rotation.x, value, zRot), elapsedTime / waitTime);
+            card.rotation = Quaternion.Slerp(Quaternion.Euler(card.rotation.eulerAngles.x, 0, zRot), Quaternion.Euler(card.rotation.eulerAngles.x, value, zRot), elapsedTime / waitTime);
 
             yield return new WaitForEndOfFrame();
         }
@@ -94,7 +94,7 @@ public class PlayerHand : MonoBehaviour
         while (elapsedTime < waitTime)
         {
             elapsedTime += Time.deltaTime;
-            card.rotation = Quaternion.Slerp(Quaternion.Euler(card.rotation.x, value, zRot), Quaternion.Euler(card.rotation.x, value / 2 * -1, zRot), elapsedTime / waitTime);
+            card.rotation = Quaternion.Slerp(Quaternion.Euler(card.rotation.eulerAngles.x, value, zRot), Quaternion.Euler(card.rotation.eulerAngles.x, value / 2 * -1, zRot), elapsedTime / waitTime);
 
             yield return new WaitForEndOfFrame();
         }
@@ -105,7 +105,7 @@ public class PlayerHand : MonoBehaviour
         while (elapsedTime < waitTime)
         {
             elapsedTime += Time.deltaTime;
-            card.rotation = Quaternion.Slerp(Quaternion.Euler(card.rotation.x, value / 2 * -1, zRot), Quaternion.Euler(card.rotation.x, 0, zRot), elapsedTime / waitTime);
+            card.rotation = Quaternion.Slerp(Quaternion.Euler(card.rotation.eulerAngles.x, value / 2 * -1, zRot), Quaternion.Euler(card.rotation.eulerAngles.x, 0, zRot), elapsedTime / waitTime);
 
             yield return new WaitForEndOfFrame();
         }

@@ -142,8 +142,8 @@ public class ScoreManager : MonoBehaviour
             {
                 // The listed decimal values are moved to the end of the stack so they are counted
                 // after the other operations. This also changes the sibling order of the scene
-                // objects.
-                for (int i = 0; i < stack.childCount; i++)
+                // objects; walking down keeps each move from skipping the card after it.
+                for (int i = stack.childCount - 1; i >= 0; i--)
                 {
                     CardController childCard = stack.GetChild(i).GetComponent<CardController>();
                     if (childCard.card.value == 0.4f || childCard.card.value == 0.6f || childCard.card.value == 23f || childCard.card.value == 0.75f || childCard.card.value == 0.8f || childCard.card.value == 1.5f || childCard.card.value == 2.5f)
@@ -221,7 +221,7 @@ public class ScoreManager : MonoBehaviour
         int score = 0;
 
         // Only the last non-stack card in the take area is used. If none exists, lastCard stays
-        // null, and any stack of 4 or more will then throw.
+        // null and only the stack's own colours count.
         Card lastCard = null; 
         foreach (Transform card in takeArea)
         {
@@ -258,18 +258,21 @@ public class ScoreManager : MonoBehaviour
                     }
                 }
 
-                if (lastCard.color.Contains("Blue"))
+                if (lastCard != null)
                 {
-                    blues++;
-                } else if (lastCard.color.Contains("Green"))
-                {
-                    greens++;
-                } else if (lastCard.color.Contains("Orange"))
-                {
-                    oranges++;
-                } else if (lastCard.color.Contains("Red"))
-                {
-                    reds++;
+                    if (lastCard.color.Contains("Blue"))
+                    {
+                        blues++;
+                    } else if (lastCard.color.Contains("Green"))
+                    {
+                        greens++;
+                    } else if (lastCard.color.Contains("Orange"))
+                    {
+                        oranges++;
+                    } else if (lastCard.color.Contains("Red"))
+                    {
+                        reds++;
+                    }
                 }
             }
             

@@ -36,9 +36,11 @@ public class ServerCommunication : MonoBehaviour
     public static string refreshToken;
     public static bool hasValidVersion;
 
-    //  Popup used when connection to the server is lost
+    //  Popup for account requests and errors, and the one used when connection to the server is
+    //  lost
     private GameObject warningPopupPrefab;
     private GameObject warningPopup;
+    private GameObject connectionLostPopup;
     private ResumeGameMessage resumeGameMsg;
     public ExistingGameMessage existingGameMesage;
 
@@ -108,6 +110,8 @@ public class ServerCommunication : MonoBehaviour
                 // the loss is not handled again there.
                 if (!SceneController.GetLoadedScene().Equals("Login")) {
                     HandleDisconnection();
+                    // The connection is gone, and with it the client whose queue is read below.
+                    return;
                 }
             }
 
@@ -301,6 +305,9 @@ public class ServerCommunication : MonoBehaviour
             if (!SceneController.GetLoadedScene().Contains("Multiplayer")) {
                 SceneController.LoadSelectedScene("Multiplayer");
             } else {
+                if (gameManagerScript == null) {
+                    GetReferences();
+                }
                 gameManagerScript.HidePopupWarningHelper();
             }
 
@@ -561,12 +568,12 @@ public class ServerCommunication : MonoBehaviour
     void HandleDisconnection() {
         // The popup reference works as a once-only guard: repeated calls each frame do nothing
         // until ReturnToMainMenu clears it.
-        if (warningPopup == null) {
+        if (connectionLostPopup == null) {
             if (gameManagerScript != null) {
                 gameManagerScript.isPaused = true;
             }
             warningPopupPrefab = Resources.Load<GameObject>("Popups/ConnectionLostPopup");
-            warningPopup = Instantiate(warningPopupPrefab);
+            connectionLostPopup = Instantiate(warningPopupPrefab);
             // Sets client to null, which stops Update from checking the connection again.
             DisconnectFromServer();
             StartCoroutine(ReturnToMainMenu());
@@ -576,9 +583,9 @@ public class ServerCommunication : MonoBehaviour
     IEnumerator ReturnToMainMenu() {
         // The lost-connection popup stays up for 5 seconds before the Login scene is loaded.
         yield return new WaitForSeconds(5f);
-        Destroy(warningPopup);
+        Destroy(connectionLostPopup);
         SceneController.LoadSelectedScene("Login");
-        warningPopup = null;
+        connectionLostPopup = null;
         // Unpauses only if a game manager had been found; it was paused when the loss was
         // detected.
         if (gameManagerScript != null) {

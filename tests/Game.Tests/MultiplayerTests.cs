@@ -103,12 +103,15 @@ public class MultiplayerTests
     {
         using var server = new StandInServer(Ann);
         StartMatch(server, "1,2,3,4,5", "6,7,8,9,10");
+        // a resumed game, in the scene already open, is rebuilt from the server's state
+        Push(server, "resumeGame", "{\"opponentName\":\"Bob\",\"playerCards\":[1,2,3],\"opponentCards\":2,\"centrePiles\":[{\"currentID\":[8],\"operation\":\"\",\"value\":8}],\"isMyTurn\":true}");
+        Assert.Equal(("8", "Game resumed."), (Centre(), Play.Text("popupMessage")));
         string end = "{\"winnerScore\":20,\"loserScore\":12,\"winnerCards\":9,\"loserCards\":6,\"penaltyName\":\"Bob\",\"penaltyScore\":3,\"victoryConditions\":\"points\"";
         Push(server, "winner", end + "}");
-        Assert.Equal(("You won!", "20", "12"), (Play.Text("endGameMessageText"), Play.Text("myScoreText"), Play.Text("opponentScore")));
+        Assert.Equal(("You won!", "20", "12"), (Play.Text("endGameMessageText"), Play.Text("myScoreText"), Play.Text("opponentScoreText")));
         Assert.Equal("Penalty: -3 applied to Bob", Play.Text("penaltiesWrapUpText"));
         Push(server, "loser", end + "}");
-        Assert.Equal(("Better Luck \nNext Time!", "12", "20"), (Play.Text("endGameMessageText"), Play.Text("myScoreText"), Play.Text("opponentScore")));
+        Assert.Equal(("Better Luck \nNext Time!", "12", "20"), (Play.Text("endGameMessageText"), Play.Text("myScoreText"), Play.Text("opponentScoreText")));
         Push(server, "loser", end + ",\"matchSurrendered\":true}");
         Assert.Equal("You Conceded", Play.Text("myScoreText"));
         Assert.False(Play.Find("wrapUpPanel").activeSelf);

@@ -56,7 +56,8 @@ public class OptionsTests
         Assert.Equal("off", Play.Text("soundToggleText"));
     }
 
-    // Each band's lower bound; below 1.2 the scene's height of 10 stays. The background fills the view.
+    // Each band's lower bound; below 1.2 the scene's height of 10 stays. The background fills the
+    // view; the anchor keeps to the right edge, less 5% of the width, and keeps its own z.
     [Theory]
     [InlineData(2000, 1000, 8f)]
     [InlineData(1836, 1080, 7.8f)]
@@ -70,6 +71,11 @@ public class OptionsTests
         Play.Start("Solitaire", null, width, height);
         Assert.Equal(cameraHeight, Camera.main.transform.position.y);
         Assert.Equal(10f * width / height / 19.2f, Play.Find("Background").transform.localScale.x, 3);
+        Transform anchor = Play.Find("Anchor").transform;
+        anchor.position = new Vector3(0, 0, 2);
+        Play.Frames(0.1f);
+        Assert.Equal(Camera.main.ScreenToWorldPoint(new Vector3(Mathf.RoundToInt(width * 0.95f), 0, 0)).x, anchor.position.x, 3);
+        Assert.Equal(2f, anchor.position.z);
     }
 
     // "uat" is looked for first and case matters; with no environment the indicator is removed

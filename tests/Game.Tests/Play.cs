@@ -26,6 +26,8 @@ public static class Play
         Host.Reset();
         console = new StringWriter();
         Console.SetOut(console);
+        // the data folder is set before the test's own PlayerPrefs are written
+        Host.Start(dataFolder, width, height);
         before?.Invoke();
         Program.Start(dataFolder, width, height, scene);
         Frames(0.1f);

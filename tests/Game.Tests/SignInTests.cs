@@ -178,5 +178,6 @@ public class SignInTests
         Play.Until(() => GameObject.Find("ConnectionLostPopup(Clone)") != null);
         Play.Frames(5.1f);
         Assert.Equal("Login", SceneController.GetLoadedScene());
+        Assert.DoesNotContain("NullReferenceException", Play.console.ToString());
     }
 }

@@ -42,6 +42,7 @@ public class SolitaireTests
         // Green 8 - 3 = 5; held, the stack shows its cards until the return button
         Play.Do("drag \"Subtract 3(Clone)\" Centre/1", "wait 1.5", "hold Centre/1 1");
         Assert.Equal("5 5 3 4 3", Centre());
+        Assert.Equal(Vector3.zero, Play.Find("Action Manager").transform.position);
         Assert.Equal(3, Play.Find("Cards Holder").transform.childCount);
         Play.Do("call \"Return Button\" Button.onClick", "wait 2");
         Assert.Null(GameObject.Find("Expanded Stacks Panel(Clone)"));
@@ -77,22 +78,38 @@ public class SolitaireTests
     }
 
     [Theory]
-    [InlineData("5,5", false, false, "An answer card is required (number card directly from your hand).")]
-    [InlineData("5", true, false, "At least two cards necessary in the take stack.")]
-    [InlineData("5,3", true, false, "This is not a valid Take.\r\n\r\nPlease try again")]
-    [InlineData("5,5", true, false, "You won")]
-    [InlineData("", false, true, "You don't have the answer in your hand! \nPlease undo your actions and try again.")]
-    public void CommitJudgesTheTake(string values, bool answer, bool changedStack, string shown)
+    [InlineData("5,5", false, "An answer card is required (number card directly from your hand).")]
+    [InlineData("5", true, "At least two cards necessary in the take stack.")]
+    [InlineData("5,3", true, "This is not a valid Take.\r\n\r\nPlease try again")]
+    [InlineData("5,5", true, "You won")]
+    public void CommitJudgesTheTake(string values, bool answer, string shown)
     {
         StartSaved();
         ActionManager actions = Play.Find("Action Manager").GetComponent<ActionManager>();
-        actions.stackValues.AddRange(values.Split(',', System.StringSplitOptions.RemoveEmptyEntries).Select(float.Parse));
+        actions.stackValues.AddRange(values.Split(',').Select(float.Parse));
         actions.hasAnswerInTakeArea = answer;
-        // a stack changed to a value no hand card answers
-        Play.Find("Centre/0").GetComponent<Stack>().hasChangedThisTurn = changedStack;
-        Play.Find("Centre/0").GetComponent<Stack>().value = 99;
         Play.Do("call \"Action Manager\" ActionManager.Commit");
         Assert.Equal(shown, Play.Find("popupWarning").activeSelf ? Play.Text("popupMessage") : Play.Text("endGameMessageText"));
+    }
+
+    // Green 5 * 2 = 10 has no answer in the hand, though Green 8 - 3 = 5 has: a bluff, refused on
+    // each submit until it is undone
+    [Fact]
+    public void BluffIsRefusedUntilUndone()
+    {
+        StartSaved();
+        Play.Do("drag \"Multiply 2(Clone)\" Centre/0", "wait 1.5", "drag \"Subtract 3(Clone)\" Centre/1", "wait 1.5");
+        Assert.Equal("10 5 3 4 3", Centre());
+        string bluff = "You don't have the answer in your hand! \nPlease undo your actions and try again.";
+        for (int submit = 0; submit < 2; submit++)
+        {
+            Play.Do("call \"Action Manager\" ActionManager.Commit", "wait 1");
+            Assert.Equal((bluff, ""), (Play.Text("popupMessage"), Play.Text("endGameMessageText")));
+            Play.Do("call \"Action Manager\" ActionManager.HidePopupWarning");
+        }
+        Play.Do("call \"Action Manager\" ActionManager.UndoAction", "wait 1.5", "call \"Action Manager\" ActionManager.UndoAction", "wait 1.5",
+            "call \"Action Manager\" ActionManager.Commit", "wait 1");
+        Assert.Equal("You won", Play.Text("endGameMessageText"));
     }
 
     [Theory]
@@ -125,12 +142,16 @@ public class SolitaireTests
     [InlineData("39|2,3,63,71,80", true, 52, 6)]
     [InlineData("39|2,3,63,71", true, 33, 5)]
     [InlineData("5|20", false, 8, 2)]
+    [InlineData("|2,3,4,6", true, 12, 4)]
     public void ChecklistScoresTheTake(string take, bool centreHasCards, int points, int cards)
     {
         Play.Start("Solitaire");
         Transform takeArea = Play.Find("Take Stack").transform;
         string[] parts = take.Split('|');
-        Object.Instantiate(Assets.cards[int.Parse(parts[0]) - 1], takeArea);
+        if (parts[0] != "")
+        {
+            Object.Instantiate(Assets.cards[int.Parse(parts[0]) - 1], takeArea);
+        }
         foreach (string pile in parts.Skip(1))
         {
             GameObject stack = Object.Instantiate(Assets.stack, takeArea);
