@@ -36,8 +36,7 @@ public class ServerCommunication : MonoBehaviour
     public static string refreshToken;
     public static bool hasValidVersion;
 
-    //  Popup for account requests and errors, and the one used when connection to the server is
-    //  lost
+    //  Popups for account requests and errors, and for a lost connection to the server
     private GameObject warningPopupPrefab;
     private GameObject warningPopup;
     private GameObject connectionLostPopup;
