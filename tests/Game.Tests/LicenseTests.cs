@@ -1,7 +1,7 @@
 using System.IO;
 using Xunit;
 
-// Job 1: licence activation through the Login scene; no key is made, so every try is refused
+// Licence activation through the Login scene; no key is made, so every try is refused
 public class LicenseTests
 {
     private const string Refused = "Activation FAILED. Invalid license.";

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 7: the main menu picks the level and scoring, stores them and starts Solitaire
+// The main menu picks the level and scoring, stores them and starts Solitaire
 public class MainMenuTests
 {
     private static string Toggles(string field)

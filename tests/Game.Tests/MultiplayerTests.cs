@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-// Job 9: a match that the server's pushed messages start and drive, against Bob, a second client
+// A match that the server's pushed messages start and drive, against Bob, a second client
 // of the stand-in server on the game's own WsClient
 public class MultiplayerTests
 {

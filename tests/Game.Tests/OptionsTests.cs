@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Job 10: the options menu, sound, exit prompt and the small parts of the table
+// The options menu, sound, exit prompt and the small parts of the table
 public class OptionsTests
 {
     [Fact]

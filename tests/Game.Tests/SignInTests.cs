@@ -3,7 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 2 to 6 and the lost connection, from the Login scene against the stand-in server
+// Sign-in, password reset, registration, account requests and the lost connection, from the
+// Login scene against the stand-in server
 public class SignInTests
 {
     private const string Ann = "ann@school.org:secret1:Ann";

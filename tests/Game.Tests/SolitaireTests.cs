@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 8: Solitaire played by dragging cards, from a saved hand (Blue 5, Subtract 3, Multiply 2,
+// Solitaire played by dragging cards, from a saved hand (Blue 5, Subtract 3, Multiply 2,
 // Green 7, Red 5) and centre (Green 5, Green 8, Green 3, Subtract 4, Multiply 3)
 public class SolitaireTests
 {
