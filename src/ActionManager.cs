@@ -264,8 +264,8 @@ public class ActionManager : MonoBehaviour
 
     public void AddToTake(GameObject objectToAdd, bool shouldSendMessage)
     {
-        AddStackToTakeAreaMessage cardMessageToAdd = new AddStackToTakeAreaMessage();
-        AddCardToTakeAreaMessage stackMessageToAdd = new AddCardToTakeAreaMessage();
+        AddStackToTakeAreaMessage stackMessageToAdd = new AddStackToTakeAreaMessage();
+        AddCardToTakeAreaMessage cardMessageToAdd = new AddCardToTakeAreaMessage();
 
         Move move = new Move();
         if (gameManagerScript.currentScene == currentScene.SOLITAIRE)
@@ -279,14 +279,14 @@ public class ActionManager : MonoBehaviour
         }
         else if (shouldSendMessage && objectToAdd.name.Contains("Stack"))
         {
-            cardMessageToAdd.stackIndexInCentre = objectToAdd.transform.GetSiblingIndex();
-            gameManagerScript.serverCommunicationScript.SendMessageToServer("addStackToTakeArea", cardMessageToAdd);
+            stackMessageToAdd.stackIndexInCentre = objectToAdd.transform.GetSiblingIndex();
+            gameManagerScript.serverCommunicationScript.SendMessageToServer("addStackToTakeArea", stackMessageToAdd);
         }
         else if (shouldSendMessage)
         {
-            stackMessageToAdd.cardID = objectToAdd.GetComponent<CardController>().card.cardID;
-            stackMessageToAdd.cardPositionInHand = objectToAdd.transform.GetSiblingIndex();
-            gameManagerScript.serverCommunicationScript.SendMessageToServer("addCardToTakeArea", stackMessageToAdd);
+            cardMessageToAdd.cardID = objectToAdd.GetComponent<CardController>().card.cardID;
+            cardMessageToAdd.cardPositionInHand = objectToAdd.transform.GetSiblingIndex();
+            gameManagerScript.serverCommunicationScript.SendMessageToServer("addCardToTakeArea", cardMessageToAdd);
         }
 
         if (objectToAdd.name.Contains("Stack"))
@@ -410,7 +410,7 @@ public class ActionManager : MonoBehaviour
         DiscardMessage discardMessage = new DiscardMessage();
         Move move = new Move();
 
-        if (gameManagerScript.currentScene == default(currentScene))
+        if (gameManagerScript.currentScene == currentScene.MULTIPLAYER)
         {
             discardMessage.cardID = cardToPlay.GetComponent<CardController>().card.cardID;
             discardMessage.cardPositionInHand = cardToPlay.transform.GetSiblingIndex();
@@ -550,7 +550,7 @@ public class ActionManager : MonoBehaviour
         JoinMessage join = new JoinMessage();
 
         Move move = new Move();
-        if (gameManagerScript.currentScene == default(currentScene))
+        if (gameManagerScript.currentScene == currentScene.MULTIPLAYER)
         {
             join.selectedStackIndexInCentre = selectedStack.transform.GetSiblingIndex();
             join.otherStackIndexInCentre = otherStack.transform.GetSiblingIndex();
@@ -807,11 +807,11 @@ public class ActionManager : MonoBehaviour
     /// <summary>
     /// Each action is stored with a list of two detail parts; the second one may be null.
     /// </summary>
-    public void PopulateEntry(string action, string firstPart, string secondPard = null)
+    public void PopulateEntry(string action, string firstPart, string secondPart = null)
     {
         List<string> details = new List<string>()
         {
-            firstPart, secondPard
+            firstPart, secondPart
         };
 
         actionsList.Add(action);

@@ -1,6 +1,5 @@
 /// <summary>
-/// The kind of game the loaded scene plays. MULTIPLAYER comes first, so it is the default value
-/// that ActionManager compares with.
+/// The kind of game the loaded scene plays.
 /// </summary>
 public enum currentScene
 {
