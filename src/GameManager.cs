@@ -237,20 +237,20 @@ public class GameManager : MonoBehaviour
     public void OpponentDiscard(int cardID, int positionInHand, Vector3 targetPosition)
     {
         // destroy selected card from opponent hand
-        GameObject orginalCard = playerManagerScript.GetCard(cardID);
+        GameObject originalCard = playerManagerScript.GetCard(cardID);
         // A new centre stack is made for the discard; its starting and current operation and value
         // both come from the card, so the stack starts unchanged.
         GameObject go = Instantiate(stackPrefab, centre, true);
         go.transform.position = targetPosition;
         Stack stack = go.GetComponent<Stack>();
-        CardController cC = orginalCard.GetComponent<CardController>();
-        stack.startingOperation = cC.card.operation;
-        stack.operation = cC.card.operation;
-        stack.startingValue = cC.card.value;
-        stack.value = cC.card.value;
+        CardController cardScript = originalCard.GetComponent<CardController>();
+        stack.startingOperation = cardScript.card.operation;
+        stack.operation = cardScript.card.operation;
+        stack.startingValue = cardScript.card.value;
+        stack.value = cardScript.card.value;
 
         // animate card to target position
-        GameObject movedCard = Instantiate(orginalCard, go.transform);
+        GameObject movedCard = Instantiate(originalCard, go.transform);
         // The clone starts where the face-down opponent card was, so the card visibly flies from
         // the hand to the centre.
         movedCard.transform.position = opponentHand.GetChild(positionInHand).position;
@@ -356,9 +356,6 @@ public class GameManager : MonoBehaviour
     // used in multiplayer
     public void UndoAddToTakeArea(UndoAddToTakeAreaMessage msg)
     {
-        // destination position
-        Transform parentArea = takeArea;
-
         // check who played the card
         Transform moveTo;
         // Cards from a hand go back to the active player's hand; anything else came from the
@@ -379,7 +376,7 @@ public class GameManager : MonoBehaviour
 
         // get the first child in the take area 
         // because we always play from take area to destination position
-        Transform firstChildToTakeArea = parentArea.GetChild(msg.currentIndex);
+        Transform firstChildToTakeArea = takeArea.GetChild(msg.currentIndex);
         if (!firstChildToTakeArea.name.Contains("Stack")
             && firstChildToTakeArea.GetComponent<CardController>().card.operation == "")
         {
@@ -426,7 +423,6 @@ public class GameManager : MonoBehaviour
         // and reverts stack data to msg.otherStack
 
         // moveTo will be either oppenenet hand or player hand
-        Transform targetPos = centre;
         Transform moveTo;
         if (playerManagerScript.isMyTurn) {
             moveTo = playerHand;
@@ -436,21 +432,21 @@ public class GameManager : MonoBehaviour
             moveTo = opponentHand;
         }
         Debug.Log(msg.currentIndex);
-        Transform lastPos = targetPos.GetChild(msg.currentIndex);
+        Transform builtStack = centre.GetChild(msg.currentIndex);
 
         // create the card that is about te be animated
         GameObject movingCard = playerManagerScript.GetCard(msg.cardID);
         Transform card = Instantiate(movingCard.transform);
         // The returning card starts from the top card of the target stack, which it replaces.
-        card.position = lastPos.GetChild(lastPos.childCount - 1).position;
+        card.position = builtStack.GetChild(builtStack.childCount - 1).position;
         StartCoroutine(actionManagerScript.MoveAndAnimate(card, moveTo, true, null, msg.previousIndex));
         // The sibling index restores the card's old place in the hand.
         card.SetSiblingIndex(msg.previousIndex);
 
-        Destroy(lastPos.GetChild(lastPos.childCount - 1).gameObject);
+        Destroy(builtStack.GetChild(builtStack.childCount - 1).gameObject);
 
         // change stack back to how it was before the last build action
-        Stack stack = lastPos.GetComponent<Stack>();
+        Stack stack = builtStack.GetComponent<Stack>();
         stack.hasChangedThisTurn = msg.otherStack.hasChangedThisTurn;
         stack.operation = msg.otherStack.operation;
         stack.startingOperation = msg.otherStack.startingOperation;
@@ -484,7 +480,7 @@ public class GameManager : MonoBehaviour
     // used in multiplayer
     public void UndoJoin(UndoJoinMessage msg)
     {
-        Transform targetPos = centre.GetChild(msg.currentIndex);
+        Transform joinedStack = centre.GetChild(msg.currentIndex);
 
         // instantiate stacks from join 'from' data
         GameObject selectedStack = CreateStack(msg.selectedStack);
@@ -494,7 +490,7 @@ public class GameManager : MonoBehaviour
         // remove last join data
         actionManagerScript.joinedStacksData.RemoveAt(actionManagerScript.joinedStacksData.Count - 1);
         // set the stack's position to joined stack's position
-        foreach (Transform child in targetPos)
+        foreach (Transform child in joinedStack)
         {
             // The card whose ID equals the first prevID sets where the restored selected stack
             // appears.
@@ -505,14 +501,14 @@ public class GameManager : MonoBehaviour
 
         // instantiate stacks from join 'to' data
         GameObject otherStack = CreateStack(msg.otherStack);
-        otherStack.transform.position = targetPos.transform.position;
-        otherStack.GetComponent<Stack>().cardsToExpand = new List<List<int>>(targetPos.GetComponent<Stack>().cardsToExpand);
+        otherStack.transform.position = joinedStack.transform.position;
+        otherStack.GetComponent<Stack>().cardsToExpand = new List<List<int>>(joinedStack.GetComponent<Stack>().cardsToExpand);
         // The other stack's expand data loses the entry the join added to it.
         otherStack.GetComponent<Stack>().cardsToExpand.RemoveAt(otherStack.GetComponent<Stack>().cardsToExpand.Count - 1);
         // no need to remove the last join data of the other stack since it is populated in 'Join' function
 
         // set previous positions
-        Destroy(targetPos.gameObject);
+        Destroy(joinedStack.gameObject);
         // Sibling indices are set after the joined stack is destroyed, but Destroy only runs at
         // frame end, so the indices are counted while it is still a child.
         selectedStack.transform.SetSiblingIndex(msg.previousIndex);
@@ -551,7 +547,7 @@ public class GameManager : MonoBehaviour
         endGamePanel.SetActive(true);
 
         string myScore, opponentScore;
-        string pentalties = "Penalty: ";
+        string penalties = "Penalty: ";
 
 
         // In a cards game the bonus line is hidden because the bonus is only given in points
@@ -571,15 +567,15 @@ public class GameManager : MonoBehaviour
             opponentScore = msg.loserScore.ToString();
         }
 
-        // set up data for pentalties
-        pentalties += msg.penaltyScore != 0 ?
+        // set up data for penalties
+        penalties += msg.penaltyScore != 0 ?
             "-" + msg.penaltyScore.ToString() + " applied to " + msg.penaltyName :
             "No penalties applied";
 
         // set wrapup text
         centreCardsWrapUpText.text = "Centre cards: " + msg.lastTakeScore.ToString()
                                     + " added to " + msg.lastTakeName;
-        penaltiesWrapUpText.text = pentalties;
+        penaltiesWrapUpText.text = penalties;
         // The bonus line always reads 10.
         bonusWrapUpText.text = "Bonus: 10 added to " + msg.bonusName;
 
@@ -588,8 +584,6 @@ public class GameManager : MonoBehaviour
         {
             endGameMessageText.text = "You won!";
             myScoreText.text = myScore;
-            // The message holds winner and loser values, so when this player lost they are swapped
-            // to show their own score first.
             opponentScoreText.text = opponentScore;
 
             // opponent surrendered
@@ -605,6 +599,8 @@ public class GameManager : MonoBehaviour
         else
         {
             endGameMessageText.text = "Better Luck \nNext Time!";
+            // The message holds winner and loser values, so when this player lost they are swapped
+            // to show their own score first.
             myScoreText.text = opponentScore;
             opponentScoreText.text = myScore;
             // player surrendered
@@ -770,8 +766,8 @@ public class GameManager : MonoBehaviour
             int count = parent.childCount;
             for (int i = 0; i < count; i++)
             {
-                CardController cS = parent.GetChild(i).GetComponent<CardController>();
-                entry += cS.card.cardID;
+                CardController cardScript = parent.GetChild(i).GetComponent<CardController>();
+                entry += cardScript.card.cardID;
                 if (i < count - 1)
                 {
                     entry += ",";
@@ -787,8 +783,8 @@ public class GameManager : MonoBehaviour
                     for (int i = 0; i < card.childCount; i++)
                     {
 
-                        CardController cS = card.GetChild(i).GetComponent<CardController>();
-                        entry += cS.card.cardID;
+                        CardController cardScript = card.GetChild(i).GetComponent<CardController>();
+                        entry += cardScript.card.cardID;
                         if (i < card.childCount - 1)
                         {
                             entry += ",";
@@ -797,8 +793,8 @@ public class GameManager : MonoBehaviour
                 }
                 else
                 {
-                    CardController cS = card.GetComponent<CardController>();
-                    entry += cS.card.cardID;
+                    CardController cardScript = card.GetComponent<CardController>();
+                    entry += cardScript.card.cardID;
                 }
 
                 // A group separator goes after every child except the last, judged by sibling
