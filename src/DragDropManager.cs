@@ -55,11 +55,11 @@ public class DragDropManager : MonoBehaviour
     {
         // The Player Manager object is looked up after one second, so it may not exist at Start.
         // Input waits until then.
-        Invoke("GetPlayeInfo",1f);
+        Invoke("GetPlayerInfo",1f);
 
         mainCamera = Camera.main;
     }
-    void GetPlayeInfo()
+    void GetPlayerInfo()
     {
         playerManagerScript = GameObject.Find("Player Manager").GetComponent<PlayerManager>();
 
@@ -282,17 +282,13 @@ public class DragDropManager : MonoBehaviour
                             {
                                 Transform otherTransform = playerHand.GetChild(i);
 
-                                //Will measure the distance from card then to other hovered card and if less than 0.7 we swap the leees move the lesser one, skipping the dragged one
+                                Vector3 selectedCardPos = new Vector3(selectedCard.transform.position.x, otherTransform.position.y, selectedCard.transform.position.z);
 
-                                Vector3 otherTransformPos = new Vector3(selectedCard.transform.position.x, otherTransform.position.y, selectedCard.transform.position.z);
-
-                                Vector3 handTransformPos = new Vector3(otherTransform.position.x, otherTransform.position.y, otherTransform.position.z);
-
-                                float distanceBetwen = Vector3.Distance(otherTransformPos, handTransformPos);
+                                float distanceBetween = Vector3.Distance(selectedCardPos, otherTransform.position);
 
                                 otherTransformOldPosition = otherTransform.position;
 
-                                if (distanceBetwen <= 0.5f)
+                                if (distanceBetween <= 0.5f)
                                 {
 
                                     // Swaps are skipped while that card is still animating or

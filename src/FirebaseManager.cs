@@ -100,7 +100,7 @@ public class FirebaseManager : MonoBehaviour
                 // signed in straight away, with empty credentials and the auto flag.
                 if (PlayerPrefsHandler.GetData("isStudent"))
                 {
-                    currentAutoSignInUser.text = PlayerPrefsHandler.GetStringValue("displayName");
+                    currentAutoSignInUser.text = PlayerPrefsHandler.GetStringValue(PlayerPrefsHandler.DISPLAY_NAME);
                     autoSignInPanel.SetActive(true);
                 }
                 else
@@ -267,7 +267,7 @@ public class FirebaseManager : MonoBehaviour
     /// Waits with no timeout until the connection opens. ConnectionError is the only place that
     /// stops this wait.
     /// </summary>
-    IEnumerator AwaitSeverConnection(string scene)
+    IEnumerator AwaitServerConnection(string scene)
     {
         serverCommunicationManagerScript.ConnectToServer();
 
@@ -406,7 +406,7 @@ public class FirebaseManager : MonoBehaviour
                             if (userData != null)
                             {
                                 StoreUserInformation(userData);
-                                serverConnectionCoroutine = StartCoroutine(AwaitSeverConnection("MainMenu"));
+                                serverConnectionCoroutine = StartCoroutine(AwaitServerConnection("MainMenu"));
                             }
                             else
                             {
@@ -444,7 +444,7 @@ public class FirebaseManager : MonoBehaviour
                 {
                     response = String.Join(",", signInWithBackendResponse.Error);
 
-                    Debug.Log($"Auto sign in login error response: " + response);
+                    Debug.Log("Auto sign in login error response: " + response);
 
                     // The refresh is tried only once per component lifetime, because
                     // shouldExchangeToken is never set back to true. A second "invalid token"
@@ -466,7 +466,7 @@ public class FirebaseManager : MonoBehaviour
                 else
                 {
                     StoreUserInformation(signInWithBackendResponse.Data);
-                    serverConnectionCoroutine = StartCoroutine(AwaitSeverConnection("MainMenu"));
+                    serverConnectionCoroutine = StartCoroutine(AwaitServerConnection("MainMenu"));
                 }
             }
         }
@@ -557,17 +557,17 @@ public class FirebaseManager : MonoBehaviour
             {
                 httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", "application/json");
 
-                HttpResponseMessage logInResponse = await httpClient.PostAsync(requestUri, new StringContent(jsonData, Encoding.UTF8, "application/json"));
+                HttpResponseMessage resetResponse = await httpClient.PostAsync(requestUri, new StringContent(jsonData, Encoding.UTF8, "application/json"));
 
                 // The button stays disabled after a successful send, which limits repeat emails
                 // until the panel is toggled.
-                if (logInResponse.IsSuccessStatusCode)
+                if (resetResponse.IsSuccessStatusCode)
                 {
                     this.resetPasswordOutputText.text = "Email sent successfully.";
                 }
                 else
                 {
-                    string responseContent = await logInResponse.Content.ReadAsStringAsync();
+                    string responseContent = await resetResponse.Content.ReadAsStringAsync();
                     Debug.Log(responseContent);
                     string errorMessage = "";
 

@@ -41,7 +41,7 @@ public class ServerCommunication : MonoBehaviour
     private GameObject warningPopup;
     private GameObject connectionLostPopup;
     private ResumeGameMessage resumeGameMsg;
-    public ExistingGameMessage existingGameMesage;
+    public ExistingGameMessage existingGameMessage;
 
     // Initial turn state at game start, as we will receive it back once we have entered a Multiplayer level
     public static InitialState initialState;
@@ -230,9 +230,9 @@ public class ServerCommunication : MonoBehaviour
             if (gameManagerScript == null) {
                 GetReferences();
             }
-            UndoAddToTakeAreaMessage undoJoin = DataHandler.ReadJsonMessage<UndoAddToTakeAreaMessage>(serverMessage.data.ToString());
-            checksum = undoJoin.checksum;
-            gameManagerScript.UndoAddToTakeArea(undoJoin);
+            UndoAddToTakeAreaMessage undoAddToTakeArea = DataHandler.ReadJsonMessage<UndoAddToTakeAreaMessage>(serverMessage.data.ToString());
+            checksum = undoAddToTakeArea.checksum;
+            gameManagerScript.UndoAddToTakeArea(undoAddToTakeArea);
 
         } else if (serverMessage.messageType.Equals("undoJoin")) {
             if (gameManagerScript == null) {
@@ -292,8 +292,8 @@ public class ServerCommunication : MonoBehaviour
         } else if (serverMessage.messageType.Equals("existingGame")) {
             // The session of an unfinished game is kept so that ResumeGame can ask the server to
             // reconnect to it.
-            existingGameMesage = DataHandler.ReadJsonMessage<ExistingGameMessage>(serverMessage.data.ToString());
-            sessionID = existingGameMesage.sessionID;
+            existingGameMessage = DataHandler.ReadJsonMessage<ExistingGameMessage>(serverMessage.data.ToString());
+            sessionID = existingGameMessage.sessionID;
             StartCoroutine(DelayResumeGameMessage());
 
         } else if (serverMessage.messageType.Equals("resumeGame")) {
@@ -628,7 +628,7 @@ public class ServerCommunication : MonoBehaviour
                 }
 
                 //  Check for any error messages to display
-                ((TMPro.TMP_Text)warningPopup.GetComponentInChildren<TMPro.TextMeshProUGUI>()).text = message;
+                warningPopup.GetComponentInChildren<TMPro.TextMeshProUGUI>().text = message;
 
                 //  Remove spinner and show button to dismiss the popup
                 foreach (var item in warningPopup.transform.GetComponentsInChildren<Transform>(true)) {
@@ -644,7 +644,7 @@ public class ServerCommunication : MonoBehaviour
             // Network or parsing failures show a fixed support message and the same dismiss
             // button.
             Debug.LogError("Error: " + e.Message);
-            ((TMPro.TMP_Text)warningPopup.GetComponentInChildren<TMPro.TextMeshProUGUI>()).text = "Something went wrong. Please contact Numero support.";
+            warningPopup.GetComponentInChildren<TMPro.TextMeshProUGUI>().text = "Something went wrong. Please contact Numero support.";
             foreach (var item in warningPopup.transform.GetComponentsInChildren<Transform>(true)) {
                 if (item.name.Contains("Spinner")) {
                     item.gameObject.SetActive(false);

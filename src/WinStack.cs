@@ -16,7 +16,7 @@ public class WinStack : MonoBehaviour
 
     private void CheckCardsPosition()
     {
-        if(AnyCarOutOfPlace())
+        if(AnyCardOutOfPlace())
         {
             ReorganizeWinStack();
         }
@@ -26,11 +26,11 @@ public class WinStack : MonoBehaviour
     /// <summary>
     /// The stack is expected to sit at world x 0, and any card off that line triggers a realign.
     /// </summary>
-    private bool AnyCarOutOfPlace()
+    private bool AnyCardOutOfPlace()
     {
-        foreach (Transform win in transform)
+        foreach (Transform card in transform)
         {
-            if (win.position.x != 0)
+            if (card.position.x != 0)
             {
                 return true;
             }
@@ -43,11 +43,11 @@ public class WinStack : MonoBehaviour
     public void ReorganizeWinStack()
     {
         // Only world x is reset, so each card keeps its height and depth.
-        foreach (Transform win in transform)
+        foreach (Transform card in transform)
         {
-            Vector3 pos = win.position;
+            Vector3 pos = card.position;
             pos.x = 0;
-            win.transform.position = pos;
+            card.transform.position = pos;
         }
     }
 
