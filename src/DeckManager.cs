@@ -111,37 +111,35 @@ public class DeckManager : MonoBehaviour
     public List<int> DrawCardIDs(int cardsToDraw)
     {
 
-        List<int> starterHand = new List<int>();
+        List<int> drawnCardIDs = new List<int>();
 
-        int tempIndex = cardsToDraw;
+        int cardsToTake = cardsToDraw;
         if(cardsToDraw >= deck.Count)
         {
-            tempIndex = deck.Count;
+            cardsToTake = deck.Count;
         }
 
         int lastCardIndex = deck.Count - 1;
         // Walking downward means each RemoveAt drops the current last item, so the lower indices
         // still to be read are unchanged.
-        for (int i = lastCardIndex; i > (lastCardIndex) - (tempIndex); i--)
+        for (int i = lastCardIndex; i > lastCardIndex - cardsToTake; i--)
         {
-            starterHand.Add(deck[i].GetComponent<CardController>().card.cardID);
+            drawnCardIDs.Add(deck[i].GetComponent<CardController>().card.cardID);
             deck.RemoveAt(i);
         }
 
-        return starterHand;
+        return drawnCardIDs;
     }
     /// <summary>
     /// Returns the cards themselves rather than their IDs, and refreshes the count shown.
     /// </summary>
     public List<GameObject> SetupCentre(int cardsToDraw)
     {
-        List<GameObject> tempCentreCards = new List<GameObject>();
+        List<GameObject> centreCards = new List<GameObject>();
 
         for (int i = 0; i < cardsToDraw; i++)
         {
-            var c = deck[0];
-
-            tempCentreCards.Add(c);
+            centreCards.Add(deck[0]);
 
 
             deck.RemoveAt(0);
@@ -149,6 +147,6 @@ public class DeckManager : MonoBehaviour
 
         DisplayCardsLeft();
 
-        return tempCentreCards;
+        return centreCards;
     }
 }

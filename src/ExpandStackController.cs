@@ -49,12 +49,12 @@ public class ExpandStackController : MonoBehaviour
             // Iterate through each column 
             for (int columnIndex = 0; columnIndex < totalCards; columnIndex++)
             {
-                float offsetCycle = (columnIndex - columnMiddleIndex) * CalculateSpacing(totalCards);
+                float columnOffset = (columnIndex - columnMiddleIndex) * CalculateSpacing(totalCards);
 
                 if(columnIndex != 0)
                 {
                     // Instantiate division between stacks 
-                    float plusXPos = offsetCycle - CalculateSpacing(totalCards)/2;
+                    float plusXPos = columnOffset - CalculateSpacing(totalCards)/2;
                     Vector3 plusPos = new Vector3(plusXPos, 0, 0.5f);
                     GameObject plusObj = Instantiate(plusSignPrefab, cardsHolder);
                     plusObj.transform.localPosition = plusPos;
@@ -74,7 +74,7 @@ public class ExpandStackController : MonoBehaviour
                     // Apply little offset for the card above so that we can read both numbers and operation 
                     float posZ = (this.transform.position.y) - (rowIndex * 0.02f);
 
-                    canvasCard.transform.localPosition = new Vector3(offsetCycle, posY, posZ);
+                    canvasCard.transform.localPosition = new Vector3(columnOffset, posY, posZ);
                     canvasCard.GetComponent<BoxCollider>().enabled = false;
                 }
 

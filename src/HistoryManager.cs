@@ -72,7 +72,7 @@ public class HistoryManager : MonoBehaviour
     /// </summary>
     private string ColoredString(List<string> details)
     {
-        string tempString = "";
+        string coloredDetails = "";
         
         foreach (string detail in details)
         {
@@ -81,30 +81,30 @@ public class HistoryManager : MonoBehaviour
                 if (detail.Contains("Blue"))
                 {
                     int insertIndex = detail.IndexOf("Blue");
-                    tempString += detail.Insert(insertIndex, "<color=" + hexColors[0] + ">");
+                    coloredDetails += detail.Insert(insertIndex, "<color=" + hexColors[0] + ">");
                 }
                 else if (detail.Contains("Green"))
                 {
                     int insertIndex = detail.IndexOf("Green");
-                    tempString += detail.Insert(insertIndex, "<color=" + hexColors[1] + ">");
+                    coloredDetails += detail.Insert(insertIndex, "<color=" + hexColors[1] + ">");
                 }
                 else if (detail.Contains("Orange"))
                 {
                     int insertIndex = detail.IndexOf("Orange");
-                    tempString += detail.Insert(insertIndex, "<color=" + hexColors[2] + ">");
+                    coloredDetails += detail.Insert(insertIndex, "<color=" + hexColors[2] + ">");
                 }
                 else if (detail.Contains("Red"))
                 {
                     int insertIndex = detail.IndexOf("Red");
-                    tempString += detail.Insert(insertIndex, "<color=" + hexColors[3] + ">");
+                    coloredDetails += detail.Insert(insertIndex, "<color=" + hexColors[3] + ">");
                 }
                 else
                 {
-                    tempString += detail;
+                    coloredDetails += detail;
                 }
             }
         }
 
-        return tempString;
+        return coloredDetails;
     }
 }

@@ -160,7 +160,7 @@ public class MainMenuManager : MonoBehaviour
         DataHandler.SaveData("indices", msg.index);
         // Any victoryConditions string containing "cards" means card-count scoring, and anything
         // else means points. For example, "points" gives true and "cards" gives false.
-        bool isForPoints = msg.victoryConditions.Contains("cards") ? false : true;
+        bool isForPoints = !msg.victoryConditions.Contains("cards");
         DataHandler.SaveData("isForPoints", isForPoints);
     }
     

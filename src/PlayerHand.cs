@@ -46,7 +46,7 @@ public class PlayerHand : MonoBehaviour
             float gapToSide = ((float)numCards - 1) / 2;
             for(int i = 0; i < numCards; i++)
             {
-                float offset = (float)i - gapToSide;
+                float offset = i - gapToSide;
                 float xPos = offset * cardOffset - 0.83f;
                 UpdateCardPosition(transform.GetChild(i), new Vector3(xPos, transform.position.y, transform.position.z));
                 // The integer Random.Range returns 2 to 4, so the centre card with offset 0 never

@@ -85,25 +85,25 @@ public class PlayerManager : MonoBehaviour
             int[] centreCards;
             
             // checks if it's resuming a game
-            if (PlayerPrefsHandler.HasValueSaved("hand_ids"))
+            if (PlayerPrefsHandler.HasValueSaved(GameManager.HAND_IDS_KEY))
             {
                 // Empty entries are dropped, so a trailing comma such as "3,7," gives [3,7]. A
                 // non-numeric entry makes int.Parse throw.
-                playerCards = PlayerPrefsHandler.GetStringValue("hand_ids")
+                playerCards = PlayerPrefsHandler.GetStringValue(GameManager.HAND_IDS_KEY)
                     .Split(',', StringSplitOptions.None)
                     .Where(s => !string.IsNullOrEmpty(s))
                     .Select(int.Parse)
                     .ToArray();
 
-                centreCards = PlayerPrefsHandler.GetStringValue("centre_ids")
+                centreCards = PlayerPrefsHandler.GetStringValue(GameManager.CENTRE_IDS_KEY)
                     .Split(',', StringSplitOptions.None)
                     .Where(s => !string.IsNullOrEmpty(s))
                     .Select(int.Parse)
                     .ToArray();
 
                 // Keys are deleted after reading so the next solitaire game deals fresh cards.
-                PlayerPrefsHandler.DeleteKey("hand_ids");
-                PlayerPrefsHandler.DeleteKey("centre_ids");
+                PlayerPrefsHandler.DeleteKey(GameManager.HAND_IDS_KEY);
+                PlayerPrefsHandler.DeleteKey(GameManager.CENTRE_IDS_KEY);
             }
             else
             {

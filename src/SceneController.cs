@@ -12,6 +12,6 @@ public static class SceneController
 
     public static string GetLoadedScene()
     {
-        return SceneManager.GetActiveScene().name.ToString();
+        return SceneManager.GetActiveScene().name;
     }
 }

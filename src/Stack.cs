@@ -175,13 +175,13 @@ public class Stack : MonoBehaviour
             }
 
             // Each merge adds one group of card IDs for the expanded view.
-            List<int> newCards = new List<int>();
+            List<int> mergedCardIDs = new List<int>();
             
             foreach(Transform card in stackToMerge.transform)
             {
-                newCards.Add(card.GetComponent<CardController>().card.cardID);
+                mergedCardIDs.Add(card.GetComponent<CardController>().card.cardID);
             }
-            cardsToExpand.Add(newCards);
+            cardsToExpand.Add(mergedCardIDs);
         }
         // if you add a single card
         else
@@ -199,10 +199,10 @@ public class Stack : MonoBehaviour
                 value = cardScript.card.value;
             }
 
-            List<int> newCards = new List<int>();
-            newCards.Add(cardScript.card.cardID);
-            Debug.Log("new cards " + newCards.Count);
-            cardsToExpand.Add(newCards);
+            List<int> mergedCardIDs = new List<int>();
+            mergedCardIDs.Add(cardScript.card.cardID);
+            Debug.Log("new cards " + mergedCardIDs.Count);
+            cardsToExpand.Add(mergedCardIDs);
             Debug.Log("cards to expand " + cardsToExpand.Count);
         }
         

@@ -27,6 +27,6 @@ public class VersionDisplay : MonoBehaviour
         }
 
         // With no environment matched the text starts with a space, for example " v 1.0".
-        versionNumber.text = buildEnvironment + " v " + Application.version.ToString();
+        versionNumber.text = buildEnvironment + " v " + Application.version;
     }
 }
